@@ -150,7 +150,7 @@ namespace PnFirebaseAuthLib
         /// </summary>
         public bool CheckPnUuidExist()
         {
-            return String.IsNullOrEmpty(SimpleJWTDecoder.getPayload(idToken).pn_uuid) ? false : true;
+            return !String.IsNullOrEmpty(SimpleJWTDecoder.getPayload(idToken).pn_uuid);
         }
     }
 }
